@@ -192,6 +192,7 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 				if (template != null) {
 					id = template.Name;
 					Log.Message("{0} already deployed. GTID: {1}", filename, id);
+					LogGTID(filename, id);
 					return;
 				}
 
@@ -202,6 +203,7 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 				if (template != null) {
 					id = template.Name;
 					Log.Message("{0} successfully deployed. GTID: {1}", filename, id);
+					LogGTID(filename, id);
 					return;
 				}
 
