@@ -13,20 +13,24 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
         public static void ExtractArchive(string fileName, string destPath) {
             Log.Message("Extracting {0} to {1}", fileName, destPath);
 
-            System.Diagnostics.Process proc = new System.Diagnostics.Process();
-            proc.StartInfo.FileName = fileName;
-            string arguments = string.Format("/Q /T:\"{0}\"", destPath);
-            proc.StartInfo.Arguments = arguments;
-            proc.Start();
+            using (System.Diagnostics.Process proc = new System.Diagnostics.Process()) {
+                proc.StartInfo.FileName = fileName;
+                string arguments = string.Format("/Q /T:\"{0}\"", destPath);
+                proc.StartInfo.Arguments = arguments;
+                proc.Start();
 
-            // Extraction gets 20 seconds; on timeout the process is left running and the caller's
-            // cleanup may then fail on locked files.
-            if (!proc.WaitForExit(20000))
-                throw new TimeoutException(string.Format("{0} {1}\ntime out.", fileName, arguments));
-            // Any non-zero exit code counts as failure.
-            if (proc.ExitCode != 0)
-                throw new ApplicationException(
-                    string.Format("{0} {1}\nfailed.", fileName, arguments));
+                // Extraction gets 20 seconds; on timeout the process is killed before the caller
+                // removes its folder.
+                if (!proc.WaitForExit(20000)) {
+                    proc.Kill();
+                    proc.WaitForExit();
+                    throw new TimeoutException(string.Format("{0} {1}\ntime out.", fileName, arguments));
+                }
+                // Any non-zero exit code counts as failure.
+                if (proc.ExitCode != 0)
+                    throw new ApplicationException(
+                        string.Format("{0} {1}\nfailed.", fileName, arguments));
+            }
         }
 
         public static bool IsCurrentUserMachineAdmin() {

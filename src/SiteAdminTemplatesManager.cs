@@ -150,7 +150,7 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 
 			#region GlobalAdmin
 			/// <summary>
-			/// Created on first use and kept for the life of this Template.
+			/// Created on first use; Deploy and Delete dispose and clear it after their one call on it.
 			/// </summary>
 			protected SPGlobalAdmin GlobalAdmin {
 				get {
@@ -197,7 +197,9 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 				}
 
 				Log.Message("{0} not found, deploing.", filename);
-				GlobalAdmin.AddCustomGlobalWebTemplate(Path.Combine(path, filename), title, description);
+				using (GlobalAdmin)
+					GlobalAdmin.AddCustomGlobalWebTemplate(Path.Combine(path, filename), title, description);
+				m_GlobalAdmin = null;
 
 				template = SearchTemplate(filename, lcid);
 				if (template != null) {
@@ -223,7 +225,9 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 				}
 
 				// Removal goes by the installed template's title and locale, not by file name.
-				GlobalAdmin.DeleteCustomGlobalWebTemplate(template.Title, lcid);
+				using (GlobalAdmin)
+					GlobalAdmin.DeleteCustomGlobalWebTemplate(template.Title, lcid);
+				m_GlobalAdmin = null;
 				Log.Message("{0} {1} deleted.", title, lcid);
 			}
 		}
@@ -239,11 +243,13 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 			// errors surface during the loop. A template offered by several sites can appear more
 			// than once.
 			foreach (SPSite site in getLocalAdminWebApp().Sites) {
-				foreach (SPWebTemplate template in site.GetWebTemplates(lcid)) {
-					// Built-in templates are skipped; only custom ones are yielded.
-					SPCustomWebTemplate customTempalte = template as SPCustomWebTemplate;
-					if (customTempalte != null)
-						yield return customTempalte;
+				using (site) {
+					foreach (SPWebTemplate template in site.GetWebTemplates(lcid)) {
+						// Built-in templates are skipped; only custom ones are yielded.
+						SPCustomWebTemplate customTempalte = template as SPCustomWebTemplate;
+						if (customTempalte != null)
+							yield return customTempalte;
+					}
 				}
 			}
 		}

@@ -195,8 +195,14 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPGlobalAdmin
+    public class SPGlobalAdmin : IDisposable
     {
+        /// <summary>
+        /// The stand-in holds nothing to release.
+        /// </summary>
+        public void Dispose() {
+        }
+
         /// <summary>
         /// The .stp stands in as its manifest, &lt;Web Lcid="..."/&gt;; the template gets a new
         /// unique name, its GTID.

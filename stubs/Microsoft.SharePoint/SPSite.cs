@@ -1,14 +1,21 @@
 // Stand-in for SharePoint's (WSS 3.0) object model, Microsoft.SharePoint: only the members that
 // WSS3TemplatesTool calls, over the farm file of Microsoft.SharePoint.Administration.FarmFile.
+using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
 
 namespace Microsoft.SharePoint
 {
-    public class SPSite
+    public class SPSite : IDisposable
     {
         internal SPSite() {
+        }
+
+        /// <summary>
+        /// The stand-in holds nothing to release.
+        /// </summary>
+        public void Dispose() {
         }
 
         /// <summary>
