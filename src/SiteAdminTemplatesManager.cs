@@ -246,9 +246,9 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
 				using (site) {
 					foreach (SPWebTemplate template in site.GetWebTemplates(lcid)) {
 						// Built-in templates are skipped; only custom ones are yielded.
-						SPCustomWebTemplate customTempalte = template as SPCustomWebTemplate;
-						if (customTempalte != null)
-							yield return customTempalte;
+						SPCustomWebTemplate customTemplate = template as SPCustomWebTemplate;
+						if (customTemplate != null)
+							yield return customTemplate;
 					}
 				}
 			}
