@@ -201,12 +201,12 @@ namespace ValneRex.PEM.SharePoint.WSS3TemplatesTool
         {
             // Each service is refreshed only when its local instance exists and is online;
             // otherwise the step is skipped silently.
-            SPPersistedObject spPersistedObject = SPWebServiceInstance.LocalContent;
-            if (spPersistedObject != null && spPersistedObject.Status == SPObjectStatus.Online)
+            SPPersistedObject localContent = SPWebServiceInstance.LocalContent;
+            if (localContent != null && localContent.Status == SPObjectStatus.Online)
                 SPWebService.ContentService.ApplyApplicationContentToLocalServer();
 
-            SPPersistedObject spPersistedObject2 = SPWebServiceInstance.LocalAdministration;
-            if (spPersistedObject2 != null && spPersistedObject2.Status == SPObjectStatus.Online)
+            SPPersistedObject localAdministration = SPWebServiceInstance.LocalAdministration;
+            if (localAdministration != null && localAdministration.Status == SPObjectStatus.Online)
                 SPWebService.AdministrationService.ApplyApplicationContentToLocalServer();
         }
 
